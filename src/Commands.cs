@@ -55,6 +55,8 @@ namespace Color_By_Attribute
             // ByLayer colours from ResetColor in place.
             logics.ExecuteColorMapping();
             logics.PrintColorMapping();
+
+            Layer_Handler.LockLayers(database, lockedLayers);
         }
     }
 

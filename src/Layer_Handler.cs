@@ -43,6 +43,24 @@ namespace Layer_Functions
         }
 
         /// <summary>
+        /// Locks the layers with these names again.
+        /// </summary>
+        public static void LockLayers(Database database, List<string> layerNames)
+        {
+            using (Transaction transaction = database.TransactionManager.StartTransaction())
+            {
+                LayerTable layerTable = transaction.GetObject(database.LayerTableId, OpenMode.ForRead) as LayerTable;
+                foreach (string name in layerNames)
+                {
+                    LayerTableRecord layer = transaction.GetObject(layerTable[name], OpenMode.ForWrite) as LayerTableRecord;
+                    layer.IsLocked = true;
+                }
+
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>
         /// Tells whether the layer of the entity with this id is locked.
         /// </summary>
         public static bool IsLayerLocked(ObjectId id)

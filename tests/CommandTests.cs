@@ -68,13 +68,13 @@ public class CommandTests
     }
 
     [Fact]
-    public void Tag_colours_values_by_first_appearance_and_unlocks_layers()
+    public void Tag_colours_values_by_first_appearance_and_locks_layers_again()
     {
         string output = Run("", "type\n");
 
         Assert.Equal(new short[] { 2, 4, 2, 7, 3, 6 }, Colors());
         Assert.EndsWith(Line("PUMP", 2) + Line("TANK", 6) + Line("VALVE", 4), output);
-        Assert.False(lockedLayer.IsLocked);
+        Assert.True(lockedLayer.IsLocked);
     }
 
     [Fact]
