@@ -282,11 +282,10 @@ namespace Color_By_Attribute
                         if (!colorMapping.ContainsKey(attibuteValue))
                         {
                             colorMapping.Add(attibuteValue, color);
-                            // Automatic colours step by two and wrap at 256. The first value gets
-                            // 2, the second 4, the 127th 254 and the 128th 0, after which the
-                            // sequence starts again at 2.
+                            // Automatic colours step by two from 2 to 254. The first value gets
+                            // 2, the second 4, the 127th 254, and the 128th starts again at 2.
                             color += 2;
-                            color = color % 256;
+                            if (color > 254) color = 2;
                         }
                     }
                     catch (Exception ex)
