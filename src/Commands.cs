@@ -55,6 +55,7 @@ namespace Color_By_Attribute
             // ByLayer colours from ResetColor in place.
             logics.ExecuteColorMapping();
             logics.PrintColorMapping();
+            if (logics.Message != null) User_Handler.WriteLine(logics.Message);
 
             Layer_Handler.LockLayers(database, lockedLayers);
         }
@@ -290,7 +291,8 @@ namespace Color_By_Attribute
                     }
                     catch (Exception ex)
                     {
-                        // Errors are collected in Message so one bad block does not stop the scan.
+                        // Errors are collected in Message, printed at the end, so one bad block
+                        // does not stop the scan.
                         Message = Message + "\n" + ex.Message;
                     }
                 }
@@ -339,7 +341,7 @@ namespace Color_By_Attribute
                     }
                     catch (Exception ex)
                     {
-                        Message = ex.Message;
+                        Message = Message + "\n" + ex.Message;
                     }
                 }
 
