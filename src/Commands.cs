@@ -27,7 +27,6 @@ namespace Color_By_Attribute
             User_Handler.WriteLine("color blocks with using attribute value");
 
             Database database = HostApplicationServices.WorkingDatabase;
-            Editor editor = Application.DocumentManager.CurrentDocument.Editor;
             Logics logics = new Logics();
 
             var lockedLayers = Layer_Handler.GetLockedLayers(database);
@@ -184,8 +183,6 @@ namespace Color_By_Attribute
 
                 for (int i = 1; i < inputContents.Count(); i++)
                 {
-                    inputContents[i] = inputContents[i];
-
                     // Each mapping line must read VALUE:INDEX with exactly one colon. A line with
                     // none or several is skipped, so a value containing a colon cannot be mapped
                     // from a file.
