@@ -268,18 +268,18 @@ namespace Color_By_Attribute
                             continue;
                         }
 
-                        var attibuteValue = Block_Handler.GetAttribute(id, UserString);
-                        if (string.IsNullOrWhiteSpace(attibuteValue))
+                        var attributeValue = Block_Handler.GetAttribute(id, UserString);
+                        if (string.IsNullOrWhiteSpace(attributeValue))
                         {
                             continue;
                         }
 
-                        attibuteValue = attibuteValue.Trim().ToUpper();
+                        attributeValue = attributeValue.Trim().ToUpper();
                         // Only the first block showing a value assigns its colour, so model space
                         // order decides which value gets which index.
-                        if (!colorMapping.ContainsKey(attibuteValue))
+                        if (!colorMapping.ContainsKey(attributeValue))
                         {
-                            colorMapping.Add(attibuteValue, color);
+                            colorMapping.Add(attributeValue, color);
                             // Automatic colours step by two from 2 to 254. The first value gets
                             // 2, the second 4, the 127th 254, and the 128th starts again at 2.
                             color += 2;
@@ -400,18 +400,18 @@ namespace Color_By_Attribute
                         // The write lock is taken before any branch assigns a colour.
                         blockRef.UpgradeOpen();
 
-                        var attibuteValue = Block_Handler.GetAttribute(id, UserString);
-                        if (string.IsNullOrWhiteSpace(attibuteValue))
+                        var attributeValue = Block_Handler.GetAttribute(id, UserString);
+                        if (string.IsNullOrWhiteSpace(attributeValue))
                         {
                             // A block without the attribute, or with a blank value, gets colour 7.
                             blockRef.Color = Color.FromColorIndex(ColorMethod.ByAci, 7);
                             continue;
                         }
 
-                        attibuteValue = attibuteValue.Trim().ToUpper();
-                        if (colorMapping.ContainsKey(attibuteValue))
+                        attributeValue = attributeValue.Trim().ToUpper();
+                        if (colorMapping.ContainsKey(attributeValue))
                         {
-                            blockRef.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)colorMapping[attibuteValue]);
+                            blockRef.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)colorMapping[attributeValue]);
                         }
                         else
                         {
